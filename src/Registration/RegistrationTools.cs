@@ -518,9 +518,27 @@ namespace InstallerLib.Registration
 
         }
 
+        /// <summary>
+        /// Ends and closes the response, so that the connection is given back, then signals.
+        /// </summary>
         private static void GetResponseCallback(IAsyncResult ar)
         {
-
+            WebResponse response = null;
+            try
+            {
+                response = ((HttpWebRequest)ar.AsyncState).EndGetResponse(ar);
+            }
+            catch (WebException webExc)
+            {
+                response = webExc.Response;
+            }
+            catch (Exception exc)
+            {
+            }
+            if (response != null)
+            {
+                response.Close();
+            }
             sAllDoneEvent.Set();
         }
         #endregion

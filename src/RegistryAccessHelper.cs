@@ -1,0 +1,11 @@
+namespace InstallerLib
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public static class RegistryAccessHelper
+    {
+        public static IRegistryAccess CreateInstance()
+        {
+            return new RegistryAccess();
+        }
+    }
+}
