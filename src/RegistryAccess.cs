@@ -6,7 +6,6 @@ namespace InstallerLib
     /// IRegistryAccess over RegistryKey. It holds the key that was opened or created last for the
     /// value calls, until CloseKey or until another key is opened.
     /// </summary>
-    [System.Runtime.InteropServices.ComVisible(false)]
     internal class RegistryAccess : IRegistryAccess
     {
         private RegistryKey openedKey;
