@@ -45,7 +45,6 @@ namespace InstallerLib.Registration
             InvalidResult,
         }
 
-        private static ManualResetEvent sAllDoneEvent = null;
         private static IRegistryAccess _registryAccess = RegistryAccessHelper.CreateInstance();
         /// <summary>
         /// Settings parsed from the downloaded registration config. data is appended to the posted
@@ -445,8 +444,8 @@ namespace InstallerLib.Registration
         /// <summary>
         /// Success means the request's final address, after redirects, equals okurl exactly.
         /// regInfo.data is appended with no separator, so any "&amp;" it needs must be part of
-        /// data. connectionFailed is set only by a non-WebException while writing, or by an empty
-        /// final address.
+        /// data. When the body cannot be written, connectionFailed is set and false is returned at
+        /// once; an empty final address sets it too.
         /// </summary>
         private static bool SubmitHTML(RegistrationInfo regInfo, string dataToSend, ref bool connectionFailed)
         {
@@ -484,6 +483,7 @@ namespace InstallerLib.Registration
             }
             catch (WebException webExc)
             {
+                connectionFailed = true;
             }
             catch (Exception exc)
             {
@@ -496,15 +496,24 @@ namespace InstallerLib.Registration
                     reqStream.Close();
                 }
             }
+            if (connectionFailed)
+            {
+                return false;
+            }
 
 
             // The event must exist before BeginGetResponse, because the callback may run before
-            // that call returns. The calling thread blocks until GetResponseCallback signals.
-            sAllDoneEvent = new ManualResetEvent(false);
-            httpRequest.BeginGetResponse(new AsyncCallback(GetResponseCallback), httpRequest);
-            sAllDoneEvent.WaitOne();
-            sAllDoneEvent.Close();
-            sAllDoneEvent = null;
+            // that call returns. Each call has its own event, so a send and a resend can run at
+            // once. The calling thread blocks until GetResponseCallback signals; after the
+            // request's Timeout the request is aborted, which makes the callback run.
+            var allDoneEvent = new ManualResetEvent(false);
+            httpRequest.BeginGetResponse(ar => GetResponseCallback(ar, allDoneEvent), httpRequest);
+            if (!allDoneEvent.WaitOne(httpRequest.Timeout))
+            {
+                httpRequest.Abort();
+                allDoneEvent.WaitOne();
+            }
+            allDoneEvent.Close();
 
 
             // HttpWebRequest.Address holds the URI that actually responded, so it reflects
@@ -521,7 +530,7 @@ namespace InstallerLib.Registration
         /// <summary>
         /// Ends and closes the response, so that the connection is given back, then signals.
         /// </summary>
-        private static void GetResponseCallback(IAsyncResult ar)
+        private static void GetResponseCallback(IAsyncResult ar, ManualResetEvent allDoneEvent)
         {
             WebResponse response = null;
             try
@@ -539,7 +548,7 @@ namespace InstallerLib.Registration
             {
                 response.Close();
             }
-            sAllDoneEvent.Set();
+            allDoneEvent.Set();
         }
         #endregion
 

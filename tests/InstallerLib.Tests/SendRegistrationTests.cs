@@ -102,8 +102,21 @@ namespace InstallerLib.Tests
             Assert.Equal(RegistrationTools.SendRegistrationResult.NoConnect, RegistrationTools.SendRegistrationForm(fields));
             Assert.Equal("t_email=ann%40example.org&c_privacy=1", File.ReadAllText(kept));
 
+            // The config is read from a file, and nothing listens where it posts.
+            string configFolder = Path.Combine(Path.GetTempPath(), "registration");
+            Directory.CreateDirectory(configFolder);
+            File.WriteAllText(Path.Combine(configFolder, "config.xml"),
+                String.Format("<registration><data>&amp;a=1</data><okurl>{0}ok</okurl><post>{0}post</post><ref>{0}ref</ref></registration>", prefix));
+            Environment.SetEnvironmentVariable("LOCATION_BASE_URL", new Uri(Path.GetTempPath()).AbsoluteUri);
+            File.Delete(kept);
+            Assert.Equal(RegistrationTools.SendRegistrationResult.NoConnect, RegistrationTools.SendRegistrationForm(fields));
+            Assert.Equal("t_email=ann%40example.org&c_privacy=1", File.ReadAllText(kept));
+
+            Environment.SetEnvironmentVariable("LOCATION_BASE_URL", prefix);
             StartService();
             RegistrationTools.CheckRegistrationInfoAndSendIfNeedAsync();
+            // A form send runs while the resend does.
+            Assert.Equal(RegistrationTools.SendRegistrationResult.Succeed, RegistrationTools.SendRegistrationForm(fields));
             for (int i = 0; i < 100 && File.Exists(kept); i++)
             {
                 Thread.Sleep(100);
