@@ -289,8 +289,7 @@ namespace InstallerLib.Registration
             IWebProxy systemProxy = WebRequest.GetSystemWebProxy();
             string result = String.Empty;
 
-            WebClient webClient = null;
-            webClient = new WebClient();
+            WebClient webClient = new WebClient();
             webClient.Proxy = systemProxy;
             try
             {
@@ -459,11 +458,8 @@ namespace InstallerLib.Registration
 
             var url = regInfo.post;
 
-            var defaultProxy = WebRequest.GetSystemWebProxy();
-            HttpWebRequest httpRequest = null;
-
             System.IO.Stream reqStream = null;
-            httpRequest = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
             httpRequest.Referer = regInfo.refInfo;
             // Redirects must be followed, because success is judged from the address the request
             // ends on.
@@ -731,8 +727,7 @@ namespace InstallerLib.Registration
             }
             set
             {
-                Microsoft.Win32.RegistryKey dataFolder = null;
-                dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Microsoft.Win32.RegistryKey dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (dataFolder != null)
                 {
                     try
@@ -772,8 +767,7 @@ namespace InstallerLib.Registration
             }
             set
             {
-                Microsoft.Win32.RegistryKey dataFolder = null;
-                dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Microsoft.Win32.RegistryKey dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (dataFolder != null)
                 {
                     try
@@ -813,8 +807,7 @@ namespace InstallerLib.Registration
             }
             set
             {
-                Microsoft.Win32.RegistryKey dataFolder = null;
-                dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Microsoft.Win32.RegistryKey dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (dataFolder != null)
                 {
                     try
@@ -854,8 +847,7 @@ namespace InstallerLib.Registration
             }
             set
             {
-                Microsoft.Win32.RegistryKey dataFolder = null;
-                dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Microsoft.Win32.RegistryKey dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (dataFolder != null)
                 {
                     try
@@ -896,8 +888,7 @@ namespace InstallerLib.Registration
             }
             set
             {
-                Microsoft.Win32.RegistryKey dataFolder = null;
-                dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Microsoft.Win32.RegistryKey dataFolder = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryDataPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (dataFolder != null)
                 {
                     try
@@ -928,10 +919,9 @@ namespace InstallerLib.Registration
             }
             set
             {
-                int intValue = (int)value;
                 if (_registryAccess.CreateSubkey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry32, RegistryDataPath))
                 {
-                    _registryAccess.SetKeyValue(kStateRegistryValueName, intValue, Microsoft.Win32.RegistryValueKind.DWord);
+                    _registryAccess.SetKeyValue(kStateRegistryValueName, (int)value, Microsoft.Win32.RegistryValueKind.DWord);
                 }
             }
         }
