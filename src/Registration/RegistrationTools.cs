@@ -230,10 +230,10 @@ namespace InstallerLib.Registration
         }
 
         /// <summary>
-        /// key is a file path. A null dictionary is a no-op. Only IOException is swallowed; other
-        /// exceptions, such as UnauthorizedAccessException, reach the caller.
+        /// A null dictionary is a no-op. Only IOException is swallowed; other exceptions, such as
+        /// UnauthorizedAccessException, reach the caller.
         /// </summary>
-        public static void SaveUserInfo(Dictionary<string, string> userInfo, string key, System.Security.AccessControl.FileSystemAccessRule fileFullAccessRule = null)
+        public static void SaveUserInfo(Dictionary<string, string> userInfo, string path, System.Security.AccessControl.FileSystemAccessRule fileFullAccessRule = null)
         {
             if (userInfo == null)
             {
@@ -241,8 +241,8 @@ namespace InstallerLib.Registration
             }
             try
             {
-                Directory.CreateDirectory(new FileInfo(key).DirectoryName);
-                using (FileStream stream = File.OpenWrite(key))
+                Directory.CreateDirectory(new FileInfo(path).DirectoryName);
+                using (FileStream stream = File.OpenWrite(path))
                 {
                     SaveUserInfo(userInfo, stream);
                 }
@@ -250,12 +250,12 @@ namespace InstallerLib.Registration
                 // the file exists.
                 if (fileFullAccessRule != null)
                 {
-                    System.Security.AccessControl.FileSecurity fSecurity = System.IO.File.GetAccessControl(key, System.Security.AccessControl.AccessControlSections.Access);
+                    System.Security.AccessControl.FileSecurity fSecurity = System.IO.File.GetAccessControl(path, System.Security.AccessControl.AccessControlSections.Access);
                     fSecurity.AddAccessRule(fileFullAccessRule);
-                    File.SetAccessControl(key, fSecurity);
+                    File.SetAccessControl(path, fSecurity);
                 }
                 // Adds Hidden and keeps the file's other attributes.
-                File.SetAttributes(key, File.GetAttributes(key) | System.IO.FileAttributes.Hidden);
+                File.SetAttributes(path, File.GetAttributes(path) | System.IO.FileAttributes.Hidden);
             }
             catch (IOException ex)
             {
@@ -586,12 +586,12 @@ namespace InstallerLib.Registration
         /// the binder rejects. Errors opening the file propagate, because OpenRead is outside the
         /// try.
         /// </summary>
-        public static Dictionary<string, string> LoadUserInfo(string key)
+        public static Dictionary<string, string> LoadUserInfo(string path)
         {
             Dictionary<string, string> dictionary = null;
-            if (File.Exists(key))
+            if (File.Exists(path))
             {
-                FileStream stream = File.OpenRead(key);
+                FileStream stream = File.OpenRead(path);
                 BinaryFormatter bformatter = new BinaryFormatter();
                 bformatter.Binder = new UserInfoSerializationBinder();
 

@@ -23,9 +23,9 @@ namespace InstallerLib.Registration
                     productLCID = lcidDetected;
                 }
             }
-            using (var l = LocationProvider.Current.CreateLocationSet(CultureInfo.GetCultureInfo(productLCID)))
+            using (var locationSet = LocationProvider.Current.CreateLocationSet(CultureInfo.GetCultureInfo(productLCID)))
             {
-                return l.FamilyTreeMakerTrialLinkURL.AbsoluteUri;
+                return locationSet.FamilyTreeMakerTrialLinkURL.AbsoluteUri;
             }
         }
     }
