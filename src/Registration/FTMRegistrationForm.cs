@@ -1,6 +1,4 @@
-using TaldaTor.Shared.LocationConfiguration;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 namespace InstallerLib.Registration
 {
     /// <summary>

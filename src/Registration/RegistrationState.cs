@@ -1,5 +1,3 @@
-using InstallerLib.Registration;
-
 namespace InstallerLib.Registration
 {
     /// <summary>
